@@ -32,6 +32,9 @@ namespace Xom.Generator.Templates
             WriteLine(0, "using System.Xml.Serialization;");
             WriteLine(0, "using Xom.Elements;");
             WriteLine(0, "");
+            // A class without a list property never raises XomCollectionChanged.
+            WriteLine(0, "#pragma warning disable 67");
+            WriteLine(0, "");
             WriteLine(0, "namespace " + _nameSpace);
             WriteLine(0, "{");
             foreach (XsdEnumerationType enumerationType in _enumerationTypes)
