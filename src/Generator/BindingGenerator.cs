@@ -108,7 +108,8 @@ namespace Xom.Generator
                     xsdDocument.NameSpaces.Add(attribute.Name.LocalName, attribute.Value);
                 }
 
-                foreach (var element in xsdDocument.XsdFile.Root.Elements())
+                // Types come before elements, so an element can rename a type declared after it.
+                foreach (var element in xsdDocument.XsdFile.Root.Elements().OrderBy(node => node.Name.LocalName.ToLower() == "element"))
                 {
                     // Include elements are not followed. An included schema has to be loaded as
                     // its own file for its types to resolve.
@@ -157,8 +158,8 @@ namespace Xom.Generator
 
         private static string ReadSimpleTypes(XsdDocument document, XElement element)
         {
-            // The simpleType must have a name attribute.
-            var newType = new XsdSimpleType(element.Attribute("name").Value);
+            // An inline simpleType has no name attribute and takes the name of its element or attribute.
+            var newType = new XsdSimpleType((element.Attribute("name") ?? element.Parent.Attribute("name")).Value);
             newType.XsdNode = element;
             var restriction = element.Element("{" + document.NameSpaces["xs"] + "}restriction");
             string baseType;
@@ -236,7 +237,7 @@ namespace Xom.Generator
                 else
                 {
                     XAttribute typeRef = children.Attribute("type");
-                    if (document.ComplexTypes.ContainsKey(typeRef.Value))
+                    if (typeRef != null && document.ComplexTypes.ContainsKey(typeRef.Value))
                     {
                         // This renames the generated class and interface. The XmlName key is kept,
                         // so lookups by schema name still succeed.
@@ -432,8 +433,9 @@ namespace Xom.Generator
                     {
                         // An inline type has no type, ref or base attribute. It is registered
                         // under the element's name and read at once, because the snapshot in
-                        // ReadAllComplexeTypesDetails does not contain it.
-                        var typeName = CreateXsdType(document, element, GetDescription(element));
+                        // ReadAllComplexeTypesDetails does not contain it. An inline simpleType
+                        // is read from the child itself.
+                        var typeName = CreateXsdType(document, element.Element("{" + document.NameSpaces["xs"] + "}simpleType") ?? element, GetDescription(element));
                         if (document.ComplexTypes.ContainsKey(typeName))
                         {
                             ReadComplexeTypesDetails(document, document.ComplexTypes[typeName]);                           

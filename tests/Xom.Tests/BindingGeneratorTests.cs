@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Xml.Linq;
 using Xom.Elements;
 using Xom.Generator;
@@ -36,6 +37,18 @@ namespace Xom.Tests
             Assert.Equal("ILine", line.Name);
             Assert.Equal(typeof(int?), typeOf(line, "Quantity"));
             Assert.Equal(typeof(decimal?), typeOf(typeOf(line, "Price"), "Value"));
+
+            // An element naming a type declared after it, an untyped leaf and an inline enumeration.
+            const string parcelSchema = "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='parcel' type='parcel' />"
+                + "<xs:complexType name='parcel'><xs:sequence><xs:element name='label' /></xs:sequence><xs:attribute name='size'><xs:simpleType>"
+                + "<xs:restriction base='xs:string'><xs:enumeration value='small' /></xs:restriction></xs:simpleType></xs:attribute></xs:complexType></xs:schema>";
+            using (Stream schema = new MemoryStream(Encoding.UTF8.GetBytes(parcelSchema)))
+            {
+                code = BindingGenerator.Load(new[] { schema }, GeneratedCode.NameSpace).Single();
+            }
+            Type parcel = GeneratedCode.Compile(code).GetType(GeneratedCode.NameSpace + ".Parcel", true);
+            Assert.Equal("ILabel", typeOf(parcel, "Label").Name);
+            Assert.Equal("SizeEnum", typeOf(parcel, "Size").Name);
         }
 
         [Fact]
