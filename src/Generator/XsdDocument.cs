@@ -23,7 +23,7 @@ namespace Xom.Generator
             if (!string.IsNullOrEmpty(name))
             {
                 Name = name.Substring(name.LastIndexOf("/") + 1);
-                Name = Name.Substring(0, Name.LastIndexOf("."));
+                if (Name.Contains(".")) Name = Name.Substring(0, Name.LastIndexOf("."));
             }
             ComplexTypes = new Dictionary<string, XsdComplexType>();
             SimpleTypes = new Dictionary<string, XsdSimpleType>();
