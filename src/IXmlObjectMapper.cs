@@ -17,7 +17,7 @@ namespace Xom
         void Save(string filename);
         string Save();
         object Parse(string text, Type type);
-        void Create(Elements.IXomElement element, string filename, string rootNodeName);
-        XDocument Create(Elements.IXomElement element, string rootNodeName);
+        void Create(IXomElement element, string filename, string rootNodeName);
+        XDocument Create(IXomElement element, string rootNodeName);
     }
 }
