@@ -511,7 +511,7 @@ namespace Xom.Generator
                 filename = document.Name + ".cs";
                 // Existing files are overwritten. Two schemas with the same file name from
                 // different folders write one file, and the last one wins.
-                System.IO.File.WriteAllText(Path.Combine(directory, filename), document.Code);
+                File.WriteAllText(Path.Combine(directory, filename), document.Code);
             }
         }
 
