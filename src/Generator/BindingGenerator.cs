@@ -28,13 +28,11 @@ namespace Xom.Generator
             // Clearing keeps a previous run's schemas out of type lookups and output.
             XsdFiles.Clear();
 
-            XsdDocument xsdDocument;
             foreach (Stream xsdFile in xsdFiles)
             {
                 // A stream gives no path, so Name stays null. Results come back only as strings,
                 // in stream order.
-                xsdDocument = new XsdDocument(XDocument.Load(xsdFile), "");
-                XsdFiles.Add(xsdDocument);
+                XsdFiles.Add(new XsdDocument(XDocument.Load(xsdFile), ""));
             }
 
             // Every schema must be read before code is generated, because references resolve
